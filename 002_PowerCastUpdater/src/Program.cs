@@ -317,8 +317,8 @@ namespace Power_Cast.Updater
                     if (File.Exists(exePath))
                     {
                         string timestamp = DateTime.Now.ToString("(yyyy-MM-dd)(HH-mm-ss)");
-                        string backupName = @"Power Cast Updater - " + timestamp + @".bak";
-                        File.Copy(@"PowerCastUpdater.exe", backupName);
+                        string backupName = @"Power Cast - " + timestamp + @".bak";
+                        File.Copy(@"Power_Cast.exe", backupName);
                         Console.WriteLine(@"✔  Backup completed successfully, Press any key to continue...");
                         Console.ReadKey();
                     }
