@@ -98,7 +98,7 @@ namespace Power_Cast.Updater
                             Console.WriteLine("\nResetting application...");
                             try
                             {
-                                if (File.Exists(exePath)) File.Delete(exePath);
+                                if (File.Exists(exePath)) File.Move(exePath, @"Power Cast - " + DateTime.Now.ToString("(yyyy-MM-dd)(HH-mm-ss)") + @".bak");
                                 using (var wc = new WebClient())
                                 {
                                     wc.DownloadFile(downloadUrl, exePath);
@@ -140,8 +140,8 @@ namespace Power_Cast.Updater
                         {
                             Console.WriteLine("\nDownloading update...");
 
-                            // Download chosen update to a temporary location
-                            string tempPath = Path.Combine(Path.GetTempPath(), "Power_Cast_New.exe");
+                            // Download chosen update to a temporary location on the executable's volume
+                            string tempPath = Path.GetFullPath("Power_Cast_New.exe");
                             try
                             {
                                 using (var wc = new WebClient())
@@ -176,7 +176,8 @@ namespace Power_Cast.Updater
                             Console.WriteLine("Replacing executable...");
                             try
                             {
-                                File.Replace(tempPath, exePath, exePath + ".bak");
+                                if (File.Exists(exePath)) File.Replace(tempPath, exePath, exePath + ".bak");
+                                else File.Move(tempPath, exePath);
                                 Console.WriteLine(@"✔  Replacement successful.");
                             }
                             catch (Exception ex)
@@ -318,7 +319,7 @@ namespace Power_Cast.Updater
                     {
                         string timestamp = DateTime.Now.ToString("(yyyy-MM-dd)(HH-mm-ss)");
                         string backupName = @"Power Cast - " + timestamp + @".bak";
-                        File.Copy(@"Power_Cast.exe", backupName);
+                        File.Copy(@"Power_Cast.exe", backupName, true);
                         Console.WriteLine(@"✔  Backup completed successfully, Press any key to continue...");
                         Console.ReadKey();
                     }

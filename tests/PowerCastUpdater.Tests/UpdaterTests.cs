@@ -75,13 +75,17 @@ namespace Power_Cast.Updater.Tests
         string[] Backups() => Directory.GetFiles(app, "Power Cast - *.bak");
 
         [Fact]
-        public void UpdateReplacesPowerCastKeepingTheOldOneAsBak()
+        public void UpdateReplacesPowerCastKeepingTheOldOneAsBakOrInstallsAMissingOne()
         {
             Serve("2.0.0");
 
             Assert.Contains("Update complete!", Run("1yx"));
             Assert.Equal(update, File.ReadAllBytes(exe));
             Assert.Equal(installed, File.ReadAllBytes(exe + ".bak"));
+
+            File.Delete(exe);
+            Assert.Contains("Update complete!", Run("1yx"));
+            Assert.Equal(update, File.ReadAllBytes(exe));
         }
 
         [Fact]
