@@ -8,7 +8,7 @@ cd "$(dirname "$0")"
 dotnet build PowerCast.slnx >/dev/null
 run=$(mktemp -d)
 mkdir -p "$run/Power Cast/wwwroot" "$run/served/powercastservice"
-cp 002_PowerCastUpdater/bin/Debug/net48/PowerCastUpdater.exe stubs/Power_Cast/bin/Debug/net48/Power_Cast.exe "$run/Power Cast/"
+cp src/Power_Cast.Updater/bin/Debug/net48/PowerCastUpdater.exe stubs/Power_Cast/bin/Debug/net48/Power_Cast.exe "$run/Power Cast/"
 dotnet build stubs/Power_Cast -p:Version=2.0.0 -p:IntermediateOutputPath=obj/served/ -o "$run/served/powercastservice" >/dev/null
 echo 2.0.0 > "$run/served/powercastservice/version.txt"
 port=${PORT:-3330}
