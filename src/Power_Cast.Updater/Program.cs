@@ -218,7 +218,7 @@ namespace Power_Cast.Updater
                         {
                             string timestamp = DateTime.Now.ToString("(yyyy-MM-dd)(HH-mm-ss)");
                             string backupFileName = @"Power Cast - " + timestamp + @".bak";
-                            File.Copy(@"Power_Cast.exe", backupFileName);
+                            File.Copy(exePath, backupFileName);
                             File.Delete(exePath);
                         }
 
@@ -240,7 +240,7 @@ namespace Power_Cast.Updater
                             {
                                 string timestamp = DateTime.Now.ToString("(yyyy-MM-dd)(HH-mm-ss)");
                                 string backupFileName = @"Power Cast - " + timestamp + @".bak";
-                                File.Copy(@"Power_Cast.exe", backupFileName);
+                                File.Copy(exePath, backupFileName);
                                 File.Delete(exePath);
                             }
 
@@ -319,7 +319,7 @@ namespace Power_Cast.Updater
                     {
                         string timestamp = DateTime.Now.ToString("(yyyy-MM-dd)(HH-mm-ss)");
                         string backupName = @"Power Cast - " + timestamp + @".bak";
-                        File.Copy(@"Power_Cast.exe", backupName, true);
+                        File.Copy(exePath, backupName, true);
                         Console.WriteLine(@"✔  Backup completed successfully, Press any key to continue...");
                         Console.ReadKey();
                     }
@@ -337,7 +337,6 @@ namespace Power_Cast.Updater
                     break;
             }
         }
-        static string exePath = "Power_Cast.exe";
         static string downloadUrl = "http://updates.example:3330/powercastservice/Power_Cast.exe";
         static string versionUrl = "http://updates.example:3330/powercastservice/version.txt";
         static string backupDownloadUrl = "https://mirror.example/downloads/Power_Cast.exe";
