@@ -84,9 +84,9 @@ namespace Power_Cast.Updater
                     // Compare latest version information with the current version
                     if (latestVersion == currentVersion)
                     {
-                        // 1.1 Inform user that they are on the latest version
+                        // Inform user that they are on the latest version
                         Console.WriteLine(@"✔  You already have the latest version (" + currentVersion + ").");
-                        // 1.2 Offer to re-add the latest version, overwriting what was previously added
+                        // Offer to re-add the latest version, overwriting what was previously added
                         Console.Write(@"Would you like to reset Power_Cast while keeping wwwroot? (Y/N): ");
                         if (Console.ReadKey().Key != ConsoleKey.Y)
                         {
@@ -209,7 +209,7 @@ namespace Power_Cast.Updater
                 // Switch Case: 2 (Reset, backup to .bak)
                 case '2':
                     Console.WriteLine("The Power Cast tab must be closed to complete the operation");
-                    // Create backup of the existing .exe withing the executable directory
+                    // Create backup of the existing .exe within the executable directory
                     Console.WriteLine("Resetting application...");
                     try
                     {
@@ -222,7 +222,7 @@ namespace Power_Cast.Updater
                             File.Delete(exePath);
                         }
 
-                        // 1. Download latest version from standard route, copy to executable directory overwriting existing file
+                        // Download latest version from standard route, copy to executable directory overwriting existing file
                         using (var wc = new WebClient())
                         {
                             wc.DownloadFile(downloadUrl, exePath);
